@@ -12,7 +12,7 @@ namespace Zensalor.Core;
 /// <summary>
 /// A collection of data objects.
 /// </summary>
-public sealed class DataSet : ObservableObject, IDataSet
+public sealed class DataSet : ObservableObject, IDataSet, ITaggable
 {
     private readonly ObservableCollection<IData> _items;
     // Underlying private backing fields

@@ -60,6 +60,11 @@ namespace Zensalor.Core
         public int MaxWidth => _width / _binning - _width / _binning % WidthStep;
         public int MaxHeight => _height / _binning - _height / _binning % HeightStep;
 
+        /// <summary>
+        /// The size regions and backgrounds are validated against: MaxWidth x MaxHeight.
+        /// </summary>
+        public Drawing.Size Resolution => new(MaxWidth, MaxHeight);
+
         public int Width => _width;
         public int Height => _height;
 

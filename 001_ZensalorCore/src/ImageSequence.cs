@@ -476,6 +476,15 @@ public partial class ImageSequence : ObservableObject, IMutableData, IImageSeque
         GetSignal(x, y, 0, Count - 1, buffer);
     }
 
+    /// <summary>
+    /// Copies the pixel (x,y) of frames start through end, both included, into buffer[0..].
+    /// </summary>
+    public void GetSignal(int x, int y, int start, int end, Span<ushort> buffer)
+    {
+        for (var i = start; i <= end; i++)
+            buffer[i - start] = this[i].GetPixel(x, y);
+    }
+
     /// <inheritdoc />
     public ulong GetSize()
     {

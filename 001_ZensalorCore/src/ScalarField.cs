@@ -40,6 +40,11 @@ public class ScalarField<T> : IArray2D<T> where T : INumber<T>, IMinMaxValue<T>
     public string Name { get; set; }
 
 
+    public T GetValue(int x, int y)
+    {
+        return _values[( y * Width ) + x];
+    }
+
     public ulong GetSize()
     {
         // The result is a byte count. Casting to ulong before multiplying keeps large images from

@@ -86,7 +86,7 @@ namespace Zensalor.Core.Analysis
             {
                 // Without a mask only pixels inside frame.Regions are counted; a pixel in
                 // overlapping regions is counted once per region.
-                foreach (Rectangle rect in frame.Regions)
+                foreach (Drawing.Rectangle rect in frame.Regions)
                 {
                     for (int y = rect.Y; y < rect.Y + rect.Height; y++)
                     {

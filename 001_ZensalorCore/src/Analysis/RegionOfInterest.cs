@@ -1,4 +1,4 @@
-using System.Drawing;
+using Zensalor.Core.Drawing;
 
 namespace Zensalor.Core.Analysis
 {
@@ -32,6 +32,8 @@ namespace Zensalor.Core.Analysis
                 OnPropertyChanged(nameof(Color));
             }
         }
+
+        public bool IsVisible { get; set; } = true;
 
         public string Name
         {

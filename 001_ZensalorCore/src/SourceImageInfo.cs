@@ -1,0 +1,8 @@
+namespace Zensalor.Core;
+
+/// <summary>
+/// The image an analysis was made from.
+/// </summary>
+public class SourceImageInfo
+{
+}
