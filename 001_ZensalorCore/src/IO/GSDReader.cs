@@ -70,6 +70,10 @@ namespace Zensalor.Core.IO
          if (!File.Exists(_filePath) || frameIndex >= Metadata.Acquisition.FrameCount)
             return null;
 
+         // The form info is read with the embedded metadata, which a .json sidecar skips.
+         if (_formInfo.nDataXsize == 0)
+            ReadEmbeddedMetadata();
+
          using (FileStream file = File.Open(_filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
          {
             int bitDepth = Metadata.Image.BitDepth;
@@ -97,6 +101,9 @@ namespace Zensalor.Core.IO
       {
          if (Metadata == null)
             return null;
+
+         if (_formInfo.nDataXsize == 0)
+            ReadEmbeddedMetadata();
             
          int width = Metadata.Image.Width;
          int height = Metadata.Image.Height;
@@ -133,6 +140,9 @@ namespace Zensalor.Core.IO
       /// <param name="cancelToken"></param>
       public override void GetPixelSignal(int x, int y, int startFrame, int frameCount, Span<double> buffer, IProgress<double> progress, CancellationToken cancelToken)
       {
+         if (_formInfo.nDataXsize == 0)
+            ReadEmbeddedMetadata();
+
          try
          {
             int offset = Metadata.Image.Width * y + x;
@@ -260,6 +270,8 @@ namespace Zensalor.Core.IO
                metadata.Signals = new SignalInfo
                {
                   NumberOfChannels = auxInfo.nChanNum,
+                  // nRate samples a frame for each channel.
+                  NumberOfSamples = _formInfo.nFrameSize * auxInfo.nRate,
                   SamplingTime = metadata.Image.SamplingTime / auxInfo.nRate,
                   BitDepth = 14
                };
