@@ -65,6 +65,7 @@ namespace Zensalor.Core.IO
                     samplingTime, 
                     new Range<double>(minimumRange, maximumRange))
                 {
+                    Id = _id,
                     DateCreated = DateTimeUtility.GetLocalTime(createTime),
                     DateModified = DateTimeUtility.GetLocalTime(modifyTime),                 
                     Color = Drawing.Color.FromArgb(color),
