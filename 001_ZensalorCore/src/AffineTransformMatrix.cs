@@ -18,8 +18,8 @@ public record struct AffineTransformMatrix
         var a = values[0, 0];
         var b = values[0, 1];
         Angle = System.Math.Atan2(-b, a);
-        // The sign of a carries over into Scale.
-        Scale = System.Math.Sign(a) * System.Math.Sqrt(( a * a ) + ( b * b ));
+        // The angle carries the sign of a, so the scale stays positive.
+        Scale = System.Math.Sqrt(( a * a ) + ( b * b ));
         TranslationX = values[0, 2];
         TranslationY = values[1, 2];
     }

@@ -133,7 +133,7 @@ namespace Zensalor.Core.Analysis
             {
                 // Equal values give one bin from negative to positive infinity, with BinSize set
                 // to infinity.
-                return new Histogram(new int[] { values.Length }, double.NegativeInfinity, double.PositiveInfinity);
+                return new Histogram(new[] { new Bin(double.NegativeInfinity, double.PositiveInfinity, values.Length) }, double.PositiveInfinity);
             }
 
             // start with a small bin size and grow it by powers of ten until the bin count fits
@@ -192,7 +192,7 @@ namespace Zensalor.Core.Analysis
             // handle case where all values are equal, return a single bin
             if (range == 0.0)
             {
-                return new Histogram(new int[] { values.Length }, double.NegativeInfinity, double.PositiveInfinity);
+                return new Histogram(new[] { new Bin(double.NegativeInfinity, double.PositiveInfinity, values.Length) }, double.PositiveInfinity);
             }
 
             // start with a small bin size and grow it by powers of ten until the bin count fits
