@@ -15,8 +15,7 @@ namespace Zensalor.Core.Hardware
 		/// <param name="cam"></param>
 		public CameraConfiguration(ImageSource cam)
 		{
-			// Name is not copied here, so Apply will write null to the source unless Name is set
-			// separately.
+			Name = cam.Name;
 			IsEnabled = true;
 			ReverseX = cam.ReverseX;
 			ReverseY = cam.ReverseY;
