@@ -104,7 +104,11 @@ public partial class ImageSequence : ObservableObject, IMutableData, IImageSeque
     /// <summary>
     /// Gets an enumerator object to iterate through frames.
     /// </summary>
-    public IEnumerator<Frame> GetEnumerator() => _frames.GetEnumerator();
+    public IEnumerator<Frame> GetEnumerator()
+    {
+        for (var i = 0; i < Count; i++)
+            yield return this[i];
+    }
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
     #region Metadata Properties
@@ -431,6 +435,7 @@ public partial class ImageSequence : ObservableObject, IMutableData, IImageSeque
         if (frame.BitDepth != BitDepth)
             throw new ArgumentException($"Invalid bit depth. Expected {BitDepth}bpp.");
         _frames.Add(frame);
+        Metadata.Acquisition.FrameCount = Count;
         OnPropertyChanged(nameof(Count));
     }
 
@@ -439,6 +444,7 @@ public partial class ImageSequence : ObservableObject, IMutableData, IImageSeque
     {
         // Unlike Add, these frames get no size or bit depth check.
         _frames.AddRange(frames);
+        Metadata.Acquisition.FrameCount = Count;
         OnPropertyChanged(nameof(Count));
     }
 

@@ -28,7 +28,7 @@ public class VirtualImageSequence : ImageSequence
         if (_reader is RawReader rawReader)
         {
             // Raw files carry their own mask, which replaces the one built from the regions.
-            Mask = new BinaryMask(rawReader.GetMask(), Width, Height);
+            _mask = new BinaryMask(rawReader.GetMask(), Width, Height);
         }
     }
 

@@ -22,10 +22,8 @@ var region = new Rect(0, 0, width, height);
 var metadata = new ImageSequenceMetadata
 {
     Name = "spot",
-    Image = new CameraInfo { Width = width, Height = height, BitDepth = bitDepth, SamplingTime = samplingTime, Regions = [region] },
-    Signals = new SignalInfo { NumberOfChannels = 1, NumberOfSamples = frameCount * 20, SamplingTime = samplingTime / 20 }
+    Image = new CameraInfo { Width = width, Height = height, BitDepth = bitDepth, SamplingTime = samplingTime, Regions = [region] }
 };
-metadata.Acquisition.FrameCount = frameCount;
 var sequence = ImageSequence.FromMetadata(metadata);
 for (var f = 0; f < frameCount; f++)
 {
@@ -45,9 +43,11 @@ var analog = new Waveform("stimulus",
     Enumerable.Range(0, frameCount * 20).Select(i => Math.Sin(i * Math.PI / 10)).ToArray(),
     0, samplingTime / 20, new Range<double>(-1, 1));
 var fileSystem = new FileSystem();
-foreach (var (format, extension) in new[] { (ImageFormats.TIFF, ".tif"), (ImageFormats.GSD, ".gsd"), (ImageFormats.RAW, ".raw") })
+// Each file gets a name of its own, as each writes a .json sidecar named after it.
+var files = new[] { (ImageFormats.TIFF, "spot.tif"), (ImageFormats.GSD, "spot_gsd.gsd"), (ImageFormats.RAW, "spot_raw.raw") };
+foreach (var (format, name) in files)
 {
-    var path = Path.Combine(folder, "spot" + extension);
+    var path = Path.Combine(folder, name);
     ImageSequenceWriter.Create(format, fileSystem).Write(path, sequence, [analog], null);
     Console.WriteLine($"Wrote {Path.GetFileName(path)}");
 }
@@ -55,16 +55,16 @@ ImageSequenceWriter.Create(ImageFormats.TIFF, fileSystem).WriteROI(Path.Combine(
 Console.WriteLine($"Wrote spot.roi with {sequence.RegionsOfInterest.Count} region of interest");
 
 // 3. Each file read back.
-foreach (var extension in new[] { ".tif", ".gsd", ".raw" })
+foreach (var (format, name) in files)
 {
-    var reader = ImageSequenceReader.Create(Path.Combine(folder, "spot" + extension));
+    var reader = ImageSequenceReader.Create(Path.Combine(folder, name));
     var read = reader.Open(null, default);
     var signal = new double[read.Count];
     reader.GetPixelSignal(5, 3, 0, read.Count, signal, null, default);
-    Console.WriteLine($"{extension}: {read.Width}x{read.Height}, {read.BitDepth}-bit, {read.Count} frames, " +
+    Console.WriteLine($"{name}: {read.Width}x{read.Height}, {read.BitDepth}-bit, {read.Count} frames, " +
                       $"pixel (5,3): {string.Join(" ", signal)}");
-    if (extension == ".gsd")
-        Console.WriteLine($".gsd analog channel: {reader.GetEmbeddedSignals()[0].Length} samples");
+    if (format == ImageFormats.GSD)
+        Console.WriteLine($"{name} analog channel: {reader.GetEmbeddedSignals()[0].Length} samples");
 }
 
 // 4. The histogram of frame 0.

@@ -92,15 +92,15 @@ public class DataSetTests
     }
 
     /// <summary>
-    /// A dataset folder: s.tif with its .roi, g.gsd, r.raw and w.dat with its .json sidecar.
+    /// A dataset folder: S.TIF with its .roi, g.gsd, r.raw and w.dat with its .json sidecar.
     /// </summary>
     private static string WriteDataSetFolder(TempFolder folder, params string[] extraFiles)
     {
         var sequence = TestData.Sequence();
         sequence.RegionsOfInterest.Add(new Point2D(1, 1));
         var fs = new FileSystem();
-        new TiffWriter(fs).Write(folder.File("s.tif"), sequence, [], null);
-        new TiffWriter(fs).WriteROI(folder.File("s.tif"), sequence);
+        new TiffWriter(fs).Write(folder.File("S.TIF"), sequence, [], null);
+        new TiffWriter(fs).WriteROI(folder.File("S.TIF"), sequence);
         sequence.Name = "g";
         new GsdWriter(fs).Write(folder.File("g.gsd"), sequence, [], null);
         sequence.Name = "r";
@@ -110,7 +110,7 @@ public class DataSetTests
         File.WriteAllText(folder.File("w.json"), JsonSerializer.Serialize(sidecar));
 
         var set = DataSet.Create("exp");
-        set.FileNames = ["s.tif", "g.gsd", "r.raw", "w.dat", .. extraFiles];
+        set.FileNames = ["S.TIF", "g.gsd", "r.raw", "w.dat", .. extraFiles];
         set.AddTag("shared");
         File.WriteAllText(folder.File("exp.json"), JsonSerializer.Serialize(set));
         return folder.File("exp.json");
@@ -134,6 +134,7 @@ public class DataSetTests
 
         var virtualSet = new DataSetReader { OpenImagesAsVirtual = true }.Open(folder.File("exp.json"), null, default);
         Assert.All(virtualSet.ImageSequences, s => Assert.IsType<VirtualImageSequence>(s));
+        Assert.False(virtualSet.UnsavedChangesExist);
     }
 
     [Fact]
@@ -148,12 +149,12 @@ public class DataSetTests
     {
         var sequence = TestData.Sequence();
         sequence.Name = "exp_trial1";
-        new TiffWriter(new FileSystem()).Write(folder.File("exp_trial1.tif"), sequence, [], null);
+        new TiffWriter(new FileSystem()).Write(folder.File("exp_trial1.TIF"), sequence, [], null);
         File.WriteAllText(folder.File("exp.csv"), csv);
         var legacy = new Legacy.DataSet
         {
             Name = "exp", Id = Guid.NewGuid(), DateCreated = new DateTime(2019, 3, 4), Comment = "old",
-            Log = ["started"], FileList = ["exp_trial1.tif", "exp.csv"]
+            Log = ["started"], FileList = ["exp_trial1.TIF", "exp.csv"]
         };
         legacy.Waveforms.Add(new Legacy.Waveform { Name = "w1", SamplingTime = 0.5, SaturationRange = new Range<double>(-1, 1) });
         legacy.Waveforms.Add(new Legacy.Waveform { Name = "w2", SamplingTime = 0.5, SaturationRange = new Range<double>(-1, 1) });
@@ -178,7 +179,7 @@ public class DataSetTests
 
         var metadataOnly = Legacy.DataSetReader.ConvertMetadata(path);
         Assert.Empty(metadataOnly.Items);
-        Assert.Equal(["exp_trial1.tif", "exp.csv"], metadataOnly.FileNames);
+        Assert.Equal(["exp_trial1.TIF", "exp.csv"], metadataOnly.FileNames);
         Assert.Equal(set.Id, metadataOnly.Id);
     }
 

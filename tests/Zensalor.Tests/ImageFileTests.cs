@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using Zensalor.Core;
 using Zensalor.Core.Analysis;
@@ -87,11 +88,11 @@ public class ImageFileTests
     public void GsdSequenceWithAnalogChannelReadsBack()
     {
         using var folder = new TempFolder();
-        var sequence = TestData.Sequence();
-        sequence.Metadata.Signals = new SignalInfo { NumberOfChannels = 1, NumberOfSamples = 60, SamplingTime = 0.001 / 20 };
+        var sequence = TestData.Sequence(bitDepth: 12);
         var reader = WriteAndOpen(folder, ImageFormats.GSD, "a.gsd", sequence, Analog(60));
 
         Assert.IsType<GSDReader>(reader);
+        Assert.Equal(12, reader.Metadata.Image.BitDepth);
         Assert.True(File.Exists(folder.File("a.gsh")) && File.Exists(folder.File("a.json")));
         TestData.AssertSameFrames(sequence.ToList(), reader.Open(null, default).ToList());
         Assert.Equal(sequence[1].Pixels, reader.GetFrame(1).Pixels);
@@ -104,14 +105,28 @@ public class ImageFileTests
     public void GsdWithoutSidecarReadsItsOwnHeader()
     {
         using var folder = new TempFolder();
-        var sequence = TestData.Sequence();
-        WriteAndOpen(folder, ImageFormats.GSD, "a.gsd", sequence, Analog(60));
+        var sequence = TestData.Sequence(bitDepth: 16);
+        sequence.DateCreated = new DateTime(2021, 3, 4, 5, 6, 7);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            WriteAndOpen(folder, ImageFormats.GSD, "a.gsd", sequence, Analog(60));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal((16, 0), (sequence.BitDepth, sequence.Metadata.Signals.NumberOfChannels));
+        var withSidecar = ImageSequenceReader.Create(folder.File("a.gsd")).Metadata;
         File.Delete(folder.File("a.json"));
 
         var reader = ImageSequenceReader.Create(folder.File("a.gsd"));
         Assert.Equal((TestData.Width, TestData.Height, 14, 3), (reader.Metadata.Image.Width,
             reader.Metadata.Image.Height, reader.Metadata.Image.BitDepth, reader.Metadata.Acquisition.FrameCount));
-        TestData.AssertSameFrames(sequence.ToList(), reader.Open(null, default).ToList());
+        Assert.Equal(new DateTime(2021, 3, 4, 5, 6, 7), reader.Metadata.DateCreated);
+        Assert.Equal((withSidecar.Image.BitDepth, withSidecar.Signals), (reader.Metadata.Image.BitDepth, reader.Metadata.Signals));
+        TestData.AssertSameFrames(sequence.Select(f => f.ShiftBits(14)).ToList(), reader.Open(null, default).ToList());
         var signal = Assert.Single(reader.GetEmbeddedSignals());
         Assert.Equal(AnalogPoints(60), signal.Points);
         Assert.Equal(0.001 / 20, signal.SamplingTime, 9);
@@ -188,7 +203,7 @@ public class ImageFileTests
         var virtualSequence = new VirtualImageSequence(WriteAndOpen(folder, format, name, sequence));
 
         Assert.Equal(3, virtualSequence.Count);
-        Assert.Equal(sequence[2].Pixels, virtualSequence[2].Pixels);
+        TestData.AssertSameFrames(sequence.ToList(), virtualSequence.ToList());
         var buffer = new double[2];
         virtualSequence.GetSignal(4, 1, 1, 2, buffer, null, default);
         Assert.Equal([1110.0, 1210], buffer);

@@ -47,6 +47,8 @@ public class SequenceTests
         Assert.Equal([7, 8], withFrames.ReferenceFrame.Pixels);
         Assert.NotSame(first.Pixels, withFrames.Background.Pixels);
         Assert.Throws<ArgumentException>(() => withFrames.Background = new EmptyFrame(2, 1, 16));
+        withFrames.AddRange([first, first]);
+        Assert.Equal(2 * 2 * 3ul, withFrames.GetSize());
     }
 
     [Theory]

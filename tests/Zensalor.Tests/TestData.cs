@@ -37,7 +37,6 @@ internal static class TestData
             Name = "seq",
             Image = new CameraInfo { Width = Width, Height = Height, BitDepth = bitDepth, SamplingTime = 0.001, Regions = [Region] }
         };
-        metadata.Acquisition.FrameCount = frameCount;
         var sequence = ImageSequence.FromMetadata(metadata);
         var background = Pixels(i => (ushort)(10 + i));
         for (var f = 0; f < frameCount; f++)

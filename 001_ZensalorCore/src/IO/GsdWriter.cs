@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 
@@ -49,8 +50,17 @@ namespace Zensalor.Core.IO
 
          Write(filePath, images, signals, progress, cancelToken);
          
-         // Write meta data file.
-         WriteMetadataFile(filePath, images.Metadata);
+         // Write meta data file, describing the 14-bit values and analog channels the file holds.
+         var metadata = images.Metadata.DeepCopy();
+         metadata.Image = metadata.Image with { BitDepth = Math.Min(images.BitDepth, 14) };
+         metadata.Signals = new SignalInfo
+         {
+            NumberOfChannels = signals.Count,
+            NumberOfSamples = images.Count * 20,
+            SamplingTime = images.SamplingTime / 20.0,
+            BitDepth = 14
+         };
+         WriteMetadataFile(filePath, metadata);
       }
 
 
@@ -89,7 +99,7 @@ namespace Zensalor.Core.IO
 
             // Write reference frame.
             var refFrame = GetFrameBytes(sequence.Background);
-            sequence.ReferenceFrame.ShiftBits(14).CopyRegions(refFrame);
+            sequence.ReferenceFrame.ShiftBits(Math.Min(sequence.BitDepth, 14)).CopyRegions(refFrame);
             file.Seek(972, SeekOrigin.Begin);
             file.Write(refFrame, 0, size);
 
@@ -214,7 +224,7 @@ namespace Zensalor.Core.IO
             nShift = 1,
             nOrgFrmSize = numberOfFrames,
             dOrgSampleTime = (float)(imgSeq.SamplingTime * 1000.0),
-            chDate = imgSeq.DateCreated.ToString("yyyy/MM/dd HH:mm:ss"),
+            chDate = imgSeq.DateCreated.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture),
          };
 
          return NativeMethods.GetStructBytes(gsdHeader);

@@ -35,7 +35,7 @@ namespace Zensalor.Core.IO
       {
          ImageSequenceReader reader;
 
-         switch (Path.GetExtension(filePath))
+         switch (Path.GetExtension(filePath).ToLowerInvariant())
          {
             case ".raw":
                reader = new RawReader(filePath); break;
