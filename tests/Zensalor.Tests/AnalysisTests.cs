@@ -31,6 +31,7 @@ public class AnalysisTests
         var floats = Histogram.Create([0.25f, 0.5f, 0.75f, float.PositiveInfinity], 5);
         Assert.Equal(0.1, floats.BinSize, 12);
         Assert.Equal(3, floats.SampleCount);
+        Assert.Equal((3, 3), (Histogram.Create([0.5, 0.75, 1.0], 10).SampleCount, Histogram.Create([2f, 2.5f, 3f], 10).SampleCount));
 
         var single = Histogram.Create([5.0, 5.0], 10);
         var bin = Assert.Single(single.Bins);

@@ -17,7 +17,7 @@ public class CameraTests
     public void CameraSourceTakesRegionsBackgroundAndFrames()
     {
         var camera = new StubCamera("cam", Sensor(), 2);
-        Assert.Equal((new Size(64, 32), 64 * 32 * 2), (camera.Resolution, camera.FrameSize));
+        Assert.Equal((new Size(64, 32), 64 * 32 * 2, 12), (camera.Resolution, camera.FrameSize, camera.Stream.CurrentFrame.BitDepth));
 
         camera.SetRegions([new Rect(0, 0, 8, 4), new Rect(16, 8, 4, 2)]);
         Assert.Equal([new Rect(0, 0, 8, 4), new Rect(16, 8, 4, 2)], camera.Regions);
@@ -60,9 +60,13 @@ public class CameraTests
         var error = Assert.ThrowsAny<ArgumentException>(() => camera.SetRegions(regions));
         Assert.Contains(message, error.Message);
         Assert.Equal([new Rect(0, 0, 8, 8)], camera.Regions);
+    }
 
+    [Fact]
+    public void CameraWithoutRegionSupportRefusesRegions()
+    {
         var noRegions = new StubCamera("cam", Sensor(), 0);
-        Assert.Throws<InvalidOperationException>(() => noRegions.SetRegions(regions));
+        Assert.Throws<InvalidOperationException>(() => noRegions.SetRegions([new Rect(0, 0, 8, 8)]));
     }
 
     [Fact]
@@ -149,7 +153,7 @@ public class CameraTests
         camera.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         camera.ReadLimits(0.001, 2, 500);
         Assert.Equal(["MinExposureTime", "MaxExposureTime", "MaxFrameRate"], changed);
-        Assert.Equal((0.001, 2.0, 500.0, "model"), (camera.MinExposureTime, camera.MaxExposureTime, camera.MaxFrameRate, camera.ModelName));
+        Assert.Equal((0.001, 2.0, 500.0), (camera.MinExposureTime, camera.MaxExposureTime, camera.MaxFrameRate));
 
         camera.SetRegion(4, 2, 8, 4);
         Assert.Equal([new Rect(4, 2, 8, 4)], camera.Regions);

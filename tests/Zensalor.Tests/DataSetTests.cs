@@ -154,9 +154,9 @@ public class DataSetTests
         var legacy = new Legacy.DataSet
         {
             Name = "exp", Id = Guid.NewGuid(), DateCreated = new DateTime(2019, 3, 4), Comment = "old",
-            Log = ["started"], FileList = ["exp_trial1.TIF", "exp.csv"]
+            Log = ["started"], FileList = ["exp_trial1.TIF", "exp.csv"], Tags = [new Legacy.Tag { Name = "mouse" }, new Legacy.Tag { Name = "V1" }]
         };
-        legacy.Waveforms.Add(new Legacy.Waveform { Name = "w1", SamplingTime = 0.5, SaturationRange = new Range<double>(-1, 1) });
+        legacy.Waveforms.Add(new Legacy.Waveform { Name = "w1", SamplingTime = 0.5, SaturationRange = new Range<double>(-1, 1), DateCreated = new DateTime(2018, 11, 20, 9, 15, 31) });
         legacy.Waveforms.Add(new Legacy.Waveform { Name = "w2", SamplingTime = 0.5, SaturationRange = new Range<double>(-1, 1) });
         using var stream = File.Create(folder.File("exp.xml"));
         new XmlSerializer(typeof(Legacy.DataSet)).Serialize(stream, legacy);
@@ -176,11 +176,14 @@ public class DataSetTests
         Assert.Equal(("exp", "old", new DateTime(2019, 3, 4)), (set.Name, set.Comment, set.DateCreated));
         Assert.Equal(["started"], set.Log);
         Assert.Equal("old", set.Waveforms[0].Comment);
+        Assert.Equal(new DateTime(2018, 11, 20, 9, 15, 31), set.Waveforms[0].DateCreated);
+        Assert.All(set.Items, i => Assert.Equal(set.Id, i.ParentId));
 
         var metadataOnly = Legacy.DataSetReader.ConvertMetadata(path);
         Assert.Empty(metadataOnly.Items);
         Assert.Equal(["exp_trial1.TIF", "exp.csv"], metadataOnly.FileNames);
         Assert.Equal(set.Id, metadataOnly.Id);
+        Assert.Equal((true, true), (set.Tags.SetEquals(["V1", "mouse"]), metadataOnly.Tags.SetEquals(["V1", "mouse"])));
     }
 
     [Fact]

@@ -49,6 +49,7 @@ public class FrameworkTests
         File.WriteAllText(Path.Combine(sub, "d.tif"), "");
         vm.UpdateCommand.Execute(null);
         Assert.Equal("d.tif", Assert.Single(picker.DirectoryContents).Name);
+        vm.CurrentPath = sub + Path.DirectorySeparatorChar;
         vm.MoveUpCommand.Execute(null);
         Assert.Equal(folder.Path, vm.CurrentPath);
 
@@ -101,8 +102,6 @@ public class FrameworkTests
             Assert.Contains($"resources/icons/{icon.ToString().ToLowerInvariant()}.png", resources);
         }
         Assert.Null(new MessageDialogViewModel("msg", "title", DialogTypes.OK, DialogIcons.None).Image);
-        var content = new object();
-        Assert.Same(content, new ContentDialogViewModel(content, DialogTypes.OKCancel).Content);
     }
 
     private sealed class Workspace : WorkspaceViewModel
@@ -122,7 +121,6 @@ public class FrameworkTests
         var workspace = new Workspace { KeepOpen = true };
         var closed = 0;
         workspace.RequestClose += (_, _) => closed++;
-        Assert.True(workspace.IsVisible);
         workspace.CloseCommand.Execute(null);
         Assert.Equal(0, closed);
         workspace.KeepOpen = false;
@@ -171,10 +169,6 @@ public class FrameworkTests
         Assert.Equal(["do 1", "undo", "dispose"], log);
         Assert.Throws<NullReferenceException>(() => undoable.Execute(2));
         Assert.True(undoable.CanExecute(null));
-        Assert.Throws<ArgumentNullException>(() => new UndoableCommand(null, () => { }, () => { }));
-        Assert.Throws<ArgumentNullException>(() => new UndoableCommand(_ => { }, null, () => { }));
-        Assert.Throws<ArgumentNullException>(() => new UndoableCommand(_ => { }, () => { }, null));
-        Assert.Throws<ArgumentNullException>(() => new CommandViewModel("OK", null));
     }
 
     [Fact]

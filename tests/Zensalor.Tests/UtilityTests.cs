@@ -27,6 +27,12 @@ public class UtilityTests
         point.X = 6;
         Assert.Equal(4, paths.Count);
         Assert.Equal(0, listener.GetSubCount());
+
+        var pair = new ObservableKeyValuePair<string, Point2D> { Key = "unset" };
+        using var pairListener = new PropertyChangeListener(pair);
+        Assert.Equal(1, pairListener.GetSubCount());
+        pair.Value = point;
+        Assert.Equal(2, pairListener.GetSubCount());
     }
 
     [Fact]

@@ -287,12 +287,9 @@ namespace Zensalor.Core.Analysis
             for (int i = 0; i < values.Length; i++)
             {
                 // The position is scaled by the range instead of divided by binSize; values that
-                // round outside the array are dropped and not counted.
+                // round past either end are counted in the end bin.
                 var bin = (int)(((values[i] - min) / range) * counts.Length);
-                if (bin >= 0 && bin < counts.Length)
-                {
-                    counts[bin]++;
-                }
+                counts[Math.Clamp(bin, 0, counts.Length - 1)]++;
             }
         }
 
@@ -301,10 +298,7 @@ namespace Zensalor.Core.Analysis
             for (int i = 0; i < values.Length; i++)
             {
                 var bin = (int)(((values[i] - min) / range) * counts.Length);
-                if (bin >= 0 && bin < counts.Length)
-                {
-                    counts[bin]++;
-                }
+                counts[Math.Clamp(bin, 0, counts.Length - 1)]++;
             }
         }
 

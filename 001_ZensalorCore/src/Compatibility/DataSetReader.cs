@@ -23,7 +23,8 @@ namespace Zensalor.Core.Compatibility
 			DataSet legacyDataSet = DataSet.FromXml(filePath);
 
 			Zensalor.Core.DataSet dataSet = Zensalor.Core.DataSet.Create(legacyDataSet.Name);
-
+			// Set before the items are added, as each item takes it as its ParentId.
+			dataSet.Id = legacyDataSet.Id;
 
 			foreach (string name in legacyDataSet.FileList)
 			{
@@ -107,7 +108,6 @@ namespace Zensalor.Core.Compatibility
 
 			dataSet.Name = legacyDataSet.Name;
 
-			dataSet.Id = legacyDataSet.Id;
 			dataSet.DateCreated = legacyDataSet.DateCreated;
 			// The modified date is taken from the creation date.
 			dataSet.DateModified = legacyDataSet.DateCreated;
@@ -117,6 +117,10 @@ namespace Zensalor.Core.Compatibility
 			if (legacyDataSet.Tags != null)
 			{
 				var newTags = legacyDataSet.Tags.Select(t => t.Name).ToList();
+				foreach (var tag in newTags)
+				{
+					dataSet.AddTag(tag);
+				}
 			}
 			if (legacyDataSet.Log is not null && legacyDataSet.Log.Count > 0)
 			{
@@ -147,6 +151,10 @@ namespace Zensalor.Core.Compatibility
 			if (legacyDataSet.Tags != null)
 			{
 				var newTags = legacyDataSet.Tags.Select(t => t.Name).ToList();
+				foreach (var tag in newTags)
+				{
+					dataSet.AddTag(tag);
+				}
 			}
 			if (legacyDataSet.Log is not null && legacyDataSet.Log.Count > 0)
 			{

@@ -34,7 +34,10 @@ namespace Zensalor.Core.Compatibility
         {
             // Values are copied into a new array, so further AddValue calls leave the result
             // unchanged.
-            return new Zensalor.Core.Waveform(Name, _values.ToArray(), StartTime, SamplingTime, SaturationRange);
+            return new Zensalor.Core.Waveform(Name, _values.ToArray(), StartTime, SamplingTime, SaturationRange)
+            {
+                DateCreated = DateCreated
+            };
         }
 	}
 }

@@ -84,8 +84,10 @@ namespace Zensalor.Core.Hardware
 				// A background sized for the old sensor no longer fits, so it is dropped and
 				// rebuilt lazily from the new dimensions.
 				_background = null;
-				Stream.Resolution = _sensor.Resolution;
+				// The bit depth goes first, as setting the resolution rebuilds the stream's empty
+				// frames at the stream's bit depth.
 				Stream.BitDepth = _sensor.BitDepth;
+				Stream.Resolution = _sensor.Resolution;
 				OnPropertyChanged(nameof(Resolution));
 				OnPropertyChanged(nameof(IsCalibrated));
 			}

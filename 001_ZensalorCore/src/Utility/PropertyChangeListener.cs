@@ -44,7 +44,7 @@ public class PropertyChangeListener : ChangeListener
 
     public override int GetSubCount()
     {
-        return _subCount + _listeners.Values.Select(a => a.GetSubCount()).Sum();
+        return _subCount + _listeners.Values.Select(a => a?.GetSubCount() ?? 0).Sum();
     }
 
     private void Child_PropertyChanged(object sender, PropertyChangedEventArgs e)

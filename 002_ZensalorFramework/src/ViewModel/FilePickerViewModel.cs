@@ -123,8 +123,8 @@ namespace Zensalor.Framework.ViewModel
         {
             try
             {
-                // GetParent returns null at a root, for example "C:\", so moving up stops there.
-                var parent = Directory.GetParent(_model.SelectedDirectory.FullName);
+                // Parent is null at a root, for example "C:\", so moving up stops there.
+                var parent = _model.SelectedDirectory.Parent;
 
                 if (parent != null)
                 {
