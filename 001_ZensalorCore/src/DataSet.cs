@@ -282,6 +282,7 @@ public sealed class DataSet : ObservableObject, IDataSet, ITaggable
         // subscription changes above have already happened by then.
         var index = Items.IndexOf(oldData);
         _items[index] = newData;
+        SetDirtyFlag();
     }
 
     public bool Contains(IData data) => _items.Contains(data);

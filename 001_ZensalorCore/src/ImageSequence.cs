@@ -421,9 +421,9 @@ public partial class ImageSequence : ObservableObject, IMutableData, IImageSeque
         sequence.Background = Background.DeepCopy();
         sequence.ReferenceFrame = ReferenceFrame.DeepCopy();
         sequence.DateSaved = DateSaved;
-        // The region collection is shared with the copy, not copied, so a change in either
-        // sequence shows in both.
-        sequence.RegionsOfInterest = RegionsOfInterest;
+        // The copy gets its own region collection, so adding or removing a region in either
+        // sequence leaves the other unchanged; the shapes themselves are shared.
+        sequence.RegionsOfInterest = new ShapeCollection(RegionsOfInterest);
         return sequence;
     }
 

@@ -175,13 +175,13 @@ namespace Zensalor.Core
             {
                 // Origin is the top-left corner; offsets must be non-negative.
                 if (region.X < 0 || region.Y < 0)
-                    throw new ArgumentOutOfRangeException("Region offset cannot be negative.  Origin (0,0) is at top left corner.");
+                    throw new ArgumentOutOfRangeException(nameof(rectangles), "Region offset cannot be negative.  Origin (0,0) is at top left corner.");
 
                 // Bounds use binned MaxWidth and MaxHeight, so changing binning can make
                 // previously valid regions out of range.
                 if ((region.X + region.Width > sensorSize.Width)
                     || (region.Y + region.Height > sensorSize.Height))
-                    throw new ArgumentOutOfRangeException("Region is out of bounds.");
+                    throw new ArgumentOutOfRangeException(nameof(rectangles), "Region is out of bounds.");
 
                 // check for valid width and height
                 if (region.Width % this.Sensor.WidthStep != 0)

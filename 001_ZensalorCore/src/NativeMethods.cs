@@ -12,7 +12,8 @@ public static class NativeMethods
         var size = Marshal.SizeOf(myStruct);
         var array = new byte[size];
         var ptr = Marshal.AllocHGlobal(size);
-        Marshal.StructureToPtr(myStruct, ptr, true);
+        // The fresh buffer holds no earlier structure, so there is nothing to destroy first.
+        Marshal.StructureToPtr(myStruct, ptr, false);
         Marshal.Copy(ptr, array, 0, size);
         // Frees the buffer before returning; no try/finally, so an exception above leaks it.
         Marshal.FreeHGlobal(ptr);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Text.Json;
 using System.Xml.Serialization;
@@ -73,6 +74,12 @@ public class DataSetTests
         set.AddTag("before tracking");
         Assert.False(set.UnsavedChangesExist);
         set.EnableChangeTracking();
+        var e = Wave("e");
+        e.DateModified = past;
+        e.DateSaved = past.AddSeconds(1);
+        set.Replace(c, e);
+        Assert.True(set.UnsavedChangesExist);
+        set.DateModified = past;
         set.AddTag("after");
         Assert.True(set.UnsavedChangesExist);
         set.DateSaved = DateTime.Now.AddMinutes(1);
@@ -145,16 +152,18 @@ public class DataSetTests
         Assert.Throws<FileNotFoundException>(() => new DataSetReader().Open(path, null, default));
     }
 
-    private static string WriteLegacyDataSet(TempFolder folder, string csv)
+    private static string WriteLegacyDataSet(TempFolder folder, params string[] csvFiles)
     {
         var sequence = TestData.Sequence();
         sequence.Name = "exp_trial1";
         new TiffWriter(new FileSystem()).Write(folder.File("exp_trial1.TIF"), sequence, [], null);
-        File.WriteAllText(folder.File("exp.csv"), csv);
+        var csvNames = csvFiles.Select((_, i) => i == 0 ? "exp.csv" : $"exp{i + 1}.csv").ToList();
+        for (var i = 0; i < csvFiles.Length; i++)
+            File.WriteAllText(folder.File(csvNames[i]), csvFiles[i]);
         var legacy = new Legacy.DataSet
         {
             Name = "exp", Id = Guid.NewGuid(), DateCreated = new DateTime(2019, 3, 4), Comment = "old",
-            Log = ["started"], FileList = ["exp_trial1.TIF", "exp.csv"], Tags = [new Legacy.Tag { Name = "mouse" }, new Legacy.Tag { Name = "V1" }]
+            Log = ["started"], FileList = ["exp_trial1.TIF", .. csvNames], Tags = [new Legacy.Tag { Name = "mouse" }, new Legacy.Tag { Name = "V1" }]
         };
         legacy.Waveforms.Add(new Legacy.Waveform { Name = "w1", SamplingTime = 0.5, SaturationRange = new Range<double>(-1, 1), DateCreated = new DateTime(2018, 11, 20, 9, 15, 31) });
         legacy.Waveforms.Add(new Legacy.Waveform { Name = "w2", SamplingTime = 0.5, SaturationRange = new Range<double>(-1, 1) });
@@ -195,6 +204,24 @@ public class DataSetTests
     }
 
     [Fact]
+    public void LegacyCsvFilesGiveTheirOwnWaveformsWhateverTheCulture()
+    {
+        using var folder = new TempFolder();
+        var path = WriteLegacyDataSet(folder, "t,w1,,w2,\n0,1.5,,-1,\n", "t,w1,,w2,\n0,2.5,,-2,\n");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var set = new Legacy.DataSetReader().Open(path);
+            Assert.Equal([[1.5], [-1.0], [2.5], [-2.0]], set.Waveforms.Select(w => w.Points));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
     public void LegacyImageMetadataConverts()
     {
         var legacy = new Legacy.ImageSequenceMetadata { Name = "old", CameraModel = "cam" };
@@ -212,7 +239,7 @@ public class DataSetTests
         using var xml = new MemoryStream();
         new XmlSerializer(typeof(Legacy.ImageSequenceMetadata)).Serialize(xml, legacy);
 
-        var converted = Legacy.ImageSequenceMetadata.FromByteArray(xml.ToArray()).Convert();
+        var converted = Legacy.ImageSequenceMetadata.FromByteArray([.. Encoding.UTF8.Preamble, .. xml.ToArray()]).Convert();
         Assert.Equal((legacy.Id, "old", 7, 2.0, 0.002, "High", "cam", 2), (converted.Id, converted.Name, converted.Acquisition.FrameCount,
             converted.Acquisition.StartDelay, converted.Image.SamplingTime, converted.Image.Mode, converted.Image.CameraModel, converted.Signals.NumberOfChannels));
         Assert.Equal([new Zensalor.Core.Drawing.Rectangle(0, 2, 8, 4)], converted.Image.Regions);

@@ -45,6 +45,14 @@ public class ImageFileTests
         var single = folder.File("single.tif");
         new TiffWriter(new FileSystem()).Save(single, sequence[1]);
         Assert.Equal(sequence[1].Pixels, ImageSequenceReader.Create(single).GetFrame(0).Pixels);
+
+        var pages = ImageSequence.New(1, 1);
+        pages.AddRange(Enumerable.Range(0, 65537).Select(i => new Frame([(ushort)i], 16, 1, 1)));
+        using (var stream = File.Create(folder.File("pages.tif")))
+            Tiff.Write(stream, pages, null);
+        var pagesReader = ImageSequenceReader.Create(folder.File("pages.tif"));
+        Assert.Equal(65537, pagesReader.Metadata.Acquisition.FrameCount);
+        Assert.Equal([(ushort)0], pagesReader.GetFrame(65536).Pixels);
     }
 
     [Fact]
@@ -66,6 +74,8 @@ public class ImageFileTests
                 dir.SetTag(Tiff.TagIds.StripOffsets, 0u);
                 dir.SetTag(Tiff.TagIds.SamplesPerPixel, (ushort)1);
                 dir.SetTag(Tiff.TagIds.XResolution, 96U);
+                if (i > 0)
+                    dir.SetTag(Tiff.TagIds.YResolution, 96U);
                 dir.SetTag(Tiff.TagIds.PageNumber, i, (ushort)sequence.Count);
                 var bytes = new byte[sequence[i].Size];
                 Buffer.BlockCopy(sequence[i].Pixels, 0, bytes, 0, bytes.Length);
@@ -99,6 +109,9 @@ public class ImageFileTests
         Assert.Equal(sequence.ReferenceFrame.Pixels, reader.GetBackground().Pixels);
         Assert.Equal([1003.0, 1103, 1203], PixelSignal(reader, 3, 0, 3));
         Assert.Equal(AnalogPoints(60), Assert.Single(reader.GetEmbeddedSignals()).Points);
+
+        var shortWave = WriteAndOpen(folder, ImageFormats.GSD, "short.gsd", sequence, Analog(30));
+        Assert.Equal([.. AnalogPoints(30), .. new ushort[30]], Assert.Single(shortWave.GetEmbeddedSignals()).Points);
     }
 
     [Fact]
@@ -130,6 +143,19 @@ public class ImageFileTests
         var signal = Assert.Single(reader.GetEmbeddedSignals());
         Assert.Equal(AnalogPoints(60), signal.Points);
         Assert.Equal(0.001 / 20, signal.SamplingTime, 9);
+
+        // Shown 4 of the 6 stored columns, skipping the first 2.
+        using (var file = File.OpenWrite(folder.File("a.gsd")))
+        {
+            file.Seek(256 + 4, SeekOrigin.Begin);
+            file.Write(BitConverter.GetBytes((short)2));
+            file.Seek(256 + 8, SeekOrigin.Begin);
+            file.Write(BitConverter.GetBytes((short)4));
+        }
+        var cropped = ImageSequenceReader.Create(folder.File("a.gsd"));
+        Assert.Equal(4, cropped.Metadata.Image.Width);
+        Assert.Equal(PixelSignal(reader, 3, 1, 3), PixelSignal(cropped, 1, 1, 3));
+        Assert.Equal(AnalogPoints(60), Assert.Single(cropped.GetEmbeddedSignals()).Points);
     }
 
     [Fact]
@@ -183,6 +209,14 @@ public class ImageFileTests
         Assert.Equal([TestData.Region], read.Metadata.Image.Regions);
         Assert.Equal(0.001, read.SamplingTime);
         TestData.AssertSameFrames(sequence.ToList(), read.ToList());
+
+        var resaved = new MemoryStream();
+        using (var stream = File.OpenRead(path))
+            RawFileHeader.Read(stream).Write(resaved);
+        resaved.Position = 0;
+        var header = RawFileHeader.Read(resaved);
+        Assert.Equal((4, 3), (header.Version, header.FrameCount));
+        Assert.Equal([TestData.Region], header.Regions);
     }
 
     private static byte[] MemoryMarshalBytes(Frame frame)
@@ -290,6 +324,8 @@ public class ImageFileTests
         header.Write(BitConverter.GetBytes(-1));
         header.Position = 0;
         Assert.Throws<FileFormatException>(() => RawFileHeader.Read(header));
+        var regions = Enumerable.Repeat(TestData.Region, 29).ToArray();
+        Assert.Throws<InvalidOperationException>(() => new RawFileHeader { Regions = regions }.Write(new MemoryStream()));
     }
 
     [Fact]

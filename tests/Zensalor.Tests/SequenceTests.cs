@@ -25,7 +25,8 @@ public class SequenceTests
         TestData.AssertSameFrames(sequence.ToList(), copy.ToList());
         Assert.NotSame(sequence.Mask, copy.Mask);
         Assert.Equal(sequence.Mask.GetByteArray(), copy.Mask.GetByteArray());
-        Assert.Same(sequence.RegionsOfInterest, copy.RegionsOfInterest);
+        copy.RegionsOfInterest.Add(new Zensalor.Core.Analysis.Point2D(1, 1));
+        Assert.Empty(sequence.RegionsOfInterest);
 
         var range = sequence.GetRange(1, 3, "part");
         Assert.Equal(("part", 3, 0.011), (range.Name, range.Count, range.StartTime));

@@ -33,6 +33,14 @@ public class UtilityTests
         Assert.Equal(1, pairListener.GetSubCount());
         pair.Value = point;
         Assert.Equal(2, pairListener.GetSubCount());
+
+        var points = new ObservableRangeCollection<Point2D>();
+        using var rangeListener = new CollectionChangeListener(points, "Points");
+        var added = new Point2D(0, 0);
+        points.AddRange([added]);
+        rangeListener.PropertyChanged += (_, e) => paths.Add(e.PropertyName);
+        added.Y = 2;
+        Assert.Equal("Points[].Y", paths[^1]);
     }
 
     [Fact]

@@ -232,9 +232,8 @@ namespace Zensalor.Core.Analysis
             for (int i = 0; i < this.Bins.Count; i++)
             {
                 var bin = this.Bins[i];
-                // Values go through the current culture, so a culture with a decimal comma would
-                // add extra columns to the CSV.
-                builder.AppendLine($"{i},{bin.Min},{bin.Max},{bin.Count}");
+                // Values are written in the invariant culture, so a decimal comma can't add columns.
+                builder.AppendLine(FormattableString.Invariant($"{i},{bin.Min},{bin.Max},{bin.Count}"));
             }
 
             return builder.ToString();

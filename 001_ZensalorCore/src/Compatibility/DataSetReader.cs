@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -88,8 +89,8 @@ namespace Zensalor.Core.Compatibility
 					else if (extension == ".csv")
 					{
 						using var stream = File.OpenRead(path);
-						// All CSV files feed the same legacy waveform objects, so values from
-						// several files add up in them.
+						// Each CSV file gives its own waveforms; the legacy waveform objects are
+						// emptied before each file is read.
 						var waves = ReadWaveforms(stream, legacyDataSet.Waveforms);
 						foreach (var w in waves)
 						{
@@ -180,6 +181,10 @@ namespace Zensalor.Core.Compatibility
 		}
 		private static Zensalor.Core.Waveform[] ReadWaveforms(Stream stream, IReadOnlyList<Compatibility.Waveform> waves)
 		{
+			foreach (var wave in waves)
+			{
+				wave.ClearValues();
+			}
 			using var textReader = new StreamReader(stream);
 			// The first line is a header and is skipped.
 			textReader.ReadLine();
@@ -198,7 +203,7 @@ namespace Zensalor.Core.Compatibility
 					// Empty cells are skipped, so waveforms may end up with different lengths.
 					if (!string.IsNullOrEmpty(columns[i * 2 + 1]))
 					{
-						waves[i].AddValue(Convert.ToDouble(columns[i * 2 + 1]));
+						waves[i].AddValue(Convert.ToDouble(columns[i * 2 + 1], CultureInfo.InvariantCulture));
 					}
 				}
 			}

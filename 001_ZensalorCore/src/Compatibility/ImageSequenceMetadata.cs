@@ -17,11 +17,11 @@ namespace Zensalor.Core.Compatibility
 	public class ImageSequenceMetadata
 	{
 		/// <summary>
-		/// Reads metadata stored as UTF-8 XML bytes.
+		/// Reads metadata stored as UTF-8 XML bytes, with or without a byte-order mark.
 		/// </summary>
 		public static ImageSequenceMetadata FromByteArray(byte[] bytes)
 		{
-			var xml = Encoding.UTF8.GetString(bytes);
+			var xml = Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
 
 			var ser = new XmlSerializer(typeof(ImageSequenceMetadata));
 			using var tr = new StringReader(xml);

@@ -30,6 +30,11 @@ namespace Zensalor.Core.Compatibility
             _values.Add(d);
         }
 
+        public void ClearValues()
+        {
+            _values.Clear();
+        }
+
         public Zensalor.Core.Waveform Convert()
         {
             // Values are copied into a new array, so further AddValue calls leave the result

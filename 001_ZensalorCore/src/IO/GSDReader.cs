@@ -46,7 +46,9 @@ namespace Zensalor.Core.IO
 
             long offset = 256 + 20 + 624 + 72;
             var frameArray = ReadFrames(file, offset, Metadata.Acquisition.FrameCount, progress, cancelToken);
-            
+            if (cancelToken.IsCancellationRequested)
+               return null;
+
             for (int f = 0; f < frameArray.Length; ++f)
             {
                images.Add(new Frame(frameArray[f], bitDepth, width, height, Metadata.Image.Regions));
@@ -145,7 +147,7 @@ namespace Zensalor.Core.IO
 
          try
          {
-            int offset = Metadata.Image.Width * y + x;
+            int offset = (y + _formInfo.nTopSkip) * _formInfo.nDataXsize + x + _formInfo.nLeftSkip;
             using (var file = File.Open(_filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new BinaryReader(file))
             {
@@ -186,8 +188,11 @@ namespace Zensalor.Core.IO
             int channels = Metadata.Signals.NumberOfChannels;
             if (channels == 0)
                return signals;
+
+            if (_formInfo.nDataXsize == 0)
+               ReadEmbeddedMetadata();
                   
-            int frameSize = Metadata.Image.GetFrameSize();
+            long frameSize = _formInfo.nDataXsize * _formInfo.nDataYsize * 2;
             int frameCount = Metadata.Acquisition.FrameCount;
             int samples = Metadata.Signals.NumberOfSamples;
             double samplingTime = Metadata.Signals.SamplingTime;
@@ -195,7 +200,7 @@ namespace Zensalor.Core.IO
             
             using (FileStream file = File.Open(_filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-               int pos = _refImageOffset + (frameCount + 1) * frameSize;
+               long pos = _refImageOffset + (frameCount + 1) * frameSize;
                file.Seek(pos, SeekOrigin.Begin);
                
                var buffer = new byte[samples * 2];

@@ -49,6 +49,8 @@ namespace Zensalor.Core.IO
          }
 
          Write(filePath, images, signals, progress, cancelToken);
+         if (cancelToken.IsCancellationRequested)
+            return;
          
          // Write meta data file, describing the 14-bit values and analog channels the file holds.
          var metadata = images.Metadata.DeepCopy();
@@ -324,7 +326,8 @@ namespace Zensalor.Core.IO
                var points = signals[i].Points.ToArray();
                int readIndex = startFrame * sampleRate * 2;
                int writeIndex = i * numberOfSamples * 2;
-               int length = numberOfSamples * 2;
+               // A waveform shorter than the frames leaves the rest of its channel zero.
+               int length = Math.Min(numberOfSamples, points.Length - startFrame * sampleRate) * 2;
                Buffer.BlockCopy(points, readIndex, signalBytes, writeIndex, length);
             }
 

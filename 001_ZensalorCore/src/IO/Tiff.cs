@@ -279,10 +279,10 @@ namespace Zensalor.Core.IO
                         {
                             throw new System.IO.FileFormatException("Circular image directory chain.");
                         }
-                        // Skips the 8-byte tag count and reuses the first directory's count, so
-                        // every page must hold the same number of tags.
-                        fs.Seek(offset + 8, SeekOrigin.Begin);
-                        tags = ReadTags<BigTiffTag>(fs, (int)tagCount, 20);
+                        // Like the classic loop, each directory's own 8-byte tag count is read.
+                        fs.Seek(offset, SeekOrigin.Begin);
+                        tagCount = reader.ReadUInt64();
+                        tags = ReadTags<BigTiffTag>(fs, (int)Math.Min(tagCount, int.MaxValue), 20);
                         offsets.Add((long)FindImageOffset(tags));
                         // The next-directory offset follows the tags directly; zero ends the
                         // chain.
@@ -322,7 +322,7 @@ namespace Zensalor.Core.IO
                             throw new System.IO.FileFormatException("Circular image directory chain.");
                         }
                         fs.Seek(offset, SeekOrigin.Begin);
-                        // Unlike the BigTIFF loop, each classic directory's own tag count is read.
+                        // Each classic directory's own tag count is read.
                         tagCount = reader.ReadUInt16();
                         tags = ReadTags<TiffTag>(fs, tagCount, 12);
                         offsets.Add((long)(FindImageOffset(tags)));
@@ -362,7 +362,7 @@ namespace Zensalor.Core.IO
                 for (int i = 0; i < offsets.Length; i++)
                 {
                     source.Seek(offsets[i], SeekOrigin.Begin);
-                    source.Read(buf, 0, buf.Length);
+                    source.ReadExactly(buf, 0, buf.Length);
 
                     // A fresh pixel array per frame is needed because each Frame keeps its array,
                     // while buf is reused.
@@ -424,7 +424,7 @@ namespace Zensalor.Core.IO
             System.Buffer.BlockCopy(sequence.Background.Pixels, 0, imageData, 0, imageData.Length);
 
             //Write the remaining image data.
-            for (ushort i = 0; i < sequence.Count; i++)
+            for (int i = 0; i < sequence.Count; i++)
             {
                 Frame frame = sequence[i];
                 frame.CopyRegions(imageData);
@@ -453,7 +453,7 @@ namespace Zensalor.Core.IO
                 dir.SetTag(TagIds.PlanarConfiguration, (ushort)1);
                 dir.SetTag(TagIds.ResolutionUnit, (ushort)0x1);
                 // Page index first, then total pages; SetTag packs the two shorts into one value.
-                dir.SetTag(TagIds.PageNumber, i, (ushort)sequence.Count); //Note: This ensures that images are imported in the proper order.
+                dir.SetTag(TagIds.PageNumber, (ushort)i, (ushort)sequence.Count); //Note: This ensures that images are imported in the proper order.
 
                 // Only the last directory ends the chain with a zero next-directory offset.
                 dir.Write(fs, imageData, i == sequence.Count - 1);

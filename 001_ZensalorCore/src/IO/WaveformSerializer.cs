@@ -92,9 +92,11 @@ namespace Zensalor.Core.IO
                 writer.Write(DateTimeUtility.GetUnixTimestamp(data.DateCreated));
                 writer.Write(DateTimeUtility.GetUnixTimestamp(data.DateModified));
 
-                // Trimmed to 128 characters; multibyte UTF-8 can still run past 128 bytes, which
-                // Read then cuts short.
+                // Trimmed to 128 characters, then to whole characters that fit the 128 bytes Read
+                // takes.
                 var name = data.Name.Length > 128 ? data.Name.Substring(0, 128) : data.Name;
+                while (Encoding.UTF8.GetByteCount(name) > 128)
+                    name = name.Substring(0, name.Length - 1);
                 var nameBytes = Encoding.UTF8.GetBytes(name);
 
                 writer.Write(nameBytes.Length);

@@ -104,11 +104,18 @@ public class CollectionChangeListener : ChangeListener
 
     private void CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
-        // Reset gives no OldItems, so every child is dropped, and the collection's current items
-        // are not hooked again.
+        // Reset gives no OldItems, so every child is dropped and the collection's current items
+        // are hooked again.
         if (e.Action == NotifyCollectionChangedAction.Reset)
         {
             ClearCollection();
+            foreach (var item in (IEnumerable)_collection)
+            {
+                if (item is INotifyPropertyChanged i)
+                {
+                    ResetChildListener(i);
+                }
+            }
         }
         else
         {

@@ -130,13 +130,18 @@ namespace Zensalor.Core.IO.RAW
         }
 
         /// <summary>
-        /// Field order must match the version 4 branch of Read; Regions must be non-null.
+        /// Field order must match the version 4 branch of Read; Regions must be non-null and their
+        /// table, 16 bytes each after 52 bytes of fields, must end by the 512-byte data offset.
         /// </summary>
         public void Write(Stream stream)
         {
+            if (52 + Regions.Count * 16 > _imageDataOffset)
+                throw new InvalidOperationException("Too many regions for the raw file header.");
+
             using(var writer = new BinaryWriter(stream, Encoding.UTF8, true))
             {
-                writer.Write(Version);
+                // Always the version 4 layout, whatever version the header was read from.
+                writer.Write(4);
                 // The image data offset written is always 512, and image data starts there.
                 writer.Write(_imageDataOffset);
                 writer.Write(FrameCount);
