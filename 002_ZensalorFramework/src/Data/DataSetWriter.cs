@@ -226,8 +226,10 @@ namespace Zensalor.Framework.Data
 
 				StatusMsg = "Saving " + imageSequence.Name + "...";
 
-				// check if sequence can be copied without conversions
-				if (imageSequence is VirtualImageSequence srcSeq && ImageFormat == dataset.ImageFormat)
+				// check if sequence can be copied without conversions: its backing file must already
+				// be in the save folder, or it is written out like any other sequence
+				if (imageSequence is VirtualImageSequence srcSeq && ImageFormat == dataset.ImageFormat
+					&& Path.GetFullPath(srcSeq.FilePath) == Path.GetFullPath(Path.Combine(dataset.SaveFolder, srcSeq.FileName)))
 				{
 					AddFileName(dataset, srcSeq.FileName);
 				}

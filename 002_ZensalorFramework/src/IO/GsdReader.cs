@@ -47,7 +47,8 @@ namespace Zensalor.Framework.IO
 				var width = Metadata.Image.Width;
 				var height = Metadata.Image.Height;
 
-				var frames = ReadFrames(file, _refImageOffset, Metadata.Acquisition.NumberOfFrames, progress, default(CancellationToken));
+				var frames = ReadFrames(file, _refImageOffset, Metadata.Acquisition.NumberOfFrames, progress, cancelToken);
+				if (cancelToken.IsCancellationRequested) return null;
 
 				foreach (var frame in frames) sequence.Add(new Frame(frame, bitDepth, width, height, null));
 			}
@@ -109,9 +110,9 @@ namespace Zensalor.Framework.IO
 			{
 				using (var file = File.Open(_filePath, FileMode.Open, FileAccess.Read))
 				{
-					var frameSize = Metadata.Image.GetFrameSize();
+					var frameSize = (long) _formInfo.nDataXsize * _formInfo.nDataYsize * 2L;
 					var frameCount = Metadata.Acquisition.NumberOfFrames;
-					var analogOffset = _refImageOffset + (frameCount + 1) * frameSize;
+					var analogOffset = _refImageOffset + (frameCount + 1L) * frameSize;
 
 					file.Seek(analogOffset, SeekOrigin.Begin);
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Collections.Concurrent;
+using System.Globalization;
 using Zensalor.Core;
 
 namespace Zensalor.Framework.IO
@@ -100,7 +101,7 @@ namespace Zensalor.Framework.IO
 
 			var diffImg = new short[frameSize / 2];
 			var diffBytes = new byte[frameSize];
-			using (var file = File.OpenWrite(filePath))
+			using (var file = File.Create(filePath))
 			{
 				file.Seek(256, SeekOrigin.Begin);
 
@@ -113,7 +114,7 @@ namespace Zensalor.Framework.IO
 				file.Write(gsdAuxInfo, 0, 20);
 
 				// 2. Control Info
-				var gsdControlInfo = CreateControlInfo(sequence);
+				var gsdControlInfo = CreateControlInfo(sequence, count);
 				file.Write(gsdControlInfo, 0, 624);
 
 				var background = GetFrameBytes(sequence.Background);
@@ -198,7 +199,7 @@ namespace Zensalor.Framework.IO
 				nShift = 1,
 				nOrgFrmSize = numberOfFrames,
 				dOrgSampleTime = (float)(imgSeq.SamplingTime * 1000),
-				chDate = imgSeq.DateCreated.ToString("yyyy/MM/dd HH:mm:ss")
+				chDate = imgSeq.DateCreated.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 			};
 			var bytes = NativeMethods.GetStructBytes(gsdFormInfo);
 			return bytes;
@@ -221,11 +222,11 @@ namespace Zensalor.Framework.IO
 			return bytes;
 		}
 
-		private static byte[] CreateControlInfo(ImageSequence imgSeq)
+		private static byte[] CreateControlInfo(ImageSequence imgSeq, int numberOfFrames)
 		{
 			var bytes = new byte[624];
 
-			var lastFrame = imgSeq.FrameCount - 1;
+			var lastFrame = numberOfFrames - 1;
 			bytes[340] = 1; // Peak Offset Correction
 			bytes[352] = (byte)lastFrame; // FrameSize0;
 			bytes[353] = (byte)((int)lastFrame >> 8);
@@ -256,7 +257,8 @@ namespace Zensalor.Framework.IO
 				{
 					var sourceIndex = (startFrame * 20) * 2;
 					var destinationIndex = i * num * 2;
-					var bytesToCopy = num * 2;
+					// A waveform shorter than the frames leaves the rest of its channel zero.
+					var bytesToCopy = Math.Clamp(signals[i].Points.Length * 2 - sourceIndex, 0, num * 2);
 					Buffer.BlockCopy(signals[i].Points, sourceIndex, bytes, destinationIndex, bytesToCopy);
 				}
 

@@ -304,7 +304,7 @@ namespace Zensalor.Framework.IO
             var imageBytes = sequence.Width * sequence.Height * 2;
             bool isBigTiff = EstimateFileSize(14, imageBytes, sequence.FrameCount, metadataBytes.Length) >= 4294967296UL;
 
-            using (var fileStream = File.OpenWrite(path))
+            using (var fileStream = File.Create(path))
             {
                 if (isBigTiff)
                 {
@@ -323,7 +323,7 @@ namespace Zensalor.Framework.IO
                 var imageData = new byte[imageBytes];
                 Buffer.BlockCopy(sequence.Background.Pixels, 0, imageData, 0, imageData.Length);
 
-                for (ushort i = 0; i < sequence.FrameCount; i++)
+                for (int i = 0; i < sequence.FrameCount; i++)
                 {
                     var frame = sequence[i];
                     frame.CopyRegions(imageData);
@@ -352,13 +352,15 @@ namespace Zensalor.Framework.IO
                     }
                     directory.SetTag(TagIds.PlanarConfiguration, (ushort)1);
                     directory.SetTag(TagIds.ResolutionUnit, (ushort)1);//NONE
-                    directory.SetTag(TagIds.PageNumber, i, (ushort)sequence.FrameCount);
+                    directory.SetTag(TagIds.PageNumber, (ushort)i, (ushort)sequence.FrameCount);
                     var isLast = cancelToken.IsCancellationRequested || i == sequence.FrameCount - 1;
                     directory.Write(fileStream, imageData, isLast);
                     if (progress != null)
                     {
                         progress.Report(new ProgressInfo(((i + 1) * 100d / sequence.FrameCount), 0));
                     }
+                    if (isLast)
+                        break;
                 }
             }
         }
@@ -368,7 +370,7 @@ namespace Zensalor.Framework.IO
             var imageData = new byte[frame.Width * frame.Height * 2];
             Buffer.BlockCopy(frame.Pixels, 0, imageData, 0, imageData.Length);
 
-            using (var fileStream = File.OpenWrite(path))
+            using (var fileStream = File.Create(path))
             {
                 var headerBytes = NativeMethods.GetStructBytes(new TiffFileHeader(8));
                 fileStream.Write(headerBytes, 0, headerBytes.Length);
