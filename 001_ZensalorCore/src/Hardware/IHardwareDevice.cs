@@ -1,6 +1,17 @@
 namespace Zensalor.Core.Hardware
 {
 	/// <summary>
+	/// Base interface for all devices this software operates.
+	/// </summary>
+	public interface IHardwareDevice
+	{
+		/// <summary>
+		/// Gets the name of the device.
+		/// </summary>
+		string Name { get; }
+	}
+
+	/// <summary>
 	/// Interface for hardware devices such as LED shutters or trigger controllers.
 	/// </summary>
 	/// <typeparam name="TConfig"></typeparam>
