@@ -44,8 +44,7 @@ namespace Zensalor.Core.IO
             int width = Metadata.Image.Width;
             int height = Metadata.Image.Height;
 
-            long offset = 256 + 20 + 624 + 72;
-            var frameArray = ReadFrames(file, offset, Metadata.Acquisition.FrameCount, progress, cancelToken);
+            var frameArray = ReadFrames(file, _refImageOffset, Metadata.Acquisition.FrameCount, progress, cancelToken);
             if (cancelToken.IsCancellationRequested)
                return null;
 
@@ -82,7 +81,7 @@ namespace Zensalor.Core.IO
             int width = Metadata.Image.Width;
             int height = Metadata.Image.Height;
             
-            long offset = 256 + 20 + 624 + 72;
+            long offset = _refImageOffset;
             ushort[] refFrame = ReadFrame(file, offset);
             long frameSize = _formInfo.nDataXsize * _formInfo.nDataYsize * 2;
             short[] diff = ReadDiff(file, offset + frameSize * (frameIndex + 1));
@@ -112,8 +111,7 @@ namespace Zensalor.Core.IO
          
          using (FileStream file = File.Open(_filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
          {
-            long offset = 256 + 20 + 624 + 72;
-            ushort[] backgroundPixels = ReadFrame(file, offset);
+            ushort[] backgroundPixels = ReadFrame(file, _refImageOffset);
             
             return new Frame(backgroundPixels, Metadata.Image.BitDepth, width, height, null);
          }
@@ -159,7 +157,7 @@ namespace Zensalor.Core.IO
                int bufIndex = 0;
                for (int f = startFrame; f < startFrame + frameCount; f++)
                {
-                  file.Seek(256 + 20 + 624 + 72 + frameSize * (f + 1) + offset * 2, SeekOrigin.Begin);
+                  file.Seek(_refImageOffset + frameSize * (f + 1) + offset * 2, SeekOrigin.Begin);
                   short shortData = reader.ReadInt16();
                   buffer[bufIndex++] = baseSig + shortData;
 
@@ -261,7 +259,7 @@ namespace Zensalor.Core.IO
                   BitDepth = 14,
                   Regions = new Drawing.Rectangle[]
                   {
-                     new Drawing.Rectangle(0, 0, (int) _formInfo.nImgXsize, (int)_formInfo.nImgYsize)
+                     new Drawing.Rectangle(0, 0, _formInfo.nImgXsize, _formInfo.nImgYsize)
                   },
                   SamplingTime = _formInfo.dSampleTime / 1000.0,
                   ExposureTime = _formInfo.dSampleTime / 1000.0

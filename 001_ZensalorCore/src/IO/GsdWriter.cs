@@ -102,7 +102,7 @@ namespace Zensalor.Core.IO
             // Write reference frame.
             var refFrame = GetFrameBytes(sequence.Background);
             sequence.ReferenceFrame.ShiftBits(Math.Min(sequence.BitDepth, 14)).CopyRegions(refFrame);
-            file.Seek(972, SeekOrigin.Begin);
+            file.Seek(_refImageOffset, SeekOrigin.Begin);
             file.Write(refFrame, 0, size);
 
             // Write diff frames.

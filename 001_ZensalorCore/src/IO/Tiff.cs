@@ -224,7 +224,7 @@ namespace Zensalor.Core.IO
                 if (versionNumber == 43)
                 {
                     int offsetByteSize = reader.ReadInt32();
-                    if (offsetByteSize != (int)8)
+                    if (offsetByteSize != 8)
                     {
                         throw new System.IO.FileFormatException("Invalid BigTIFF.  Offset size != 8.");
                     }
@@ -325,7 +325,7 @@ namespace Zensalor.Core.IO
                         // Each classic directory's own tag count is read.
                         tagCount = reader.ReadUInt16();
                         tags = ReadTags<TiffTag>(fs, tagCount, 12);
-                        offsets.Add((long)(FindImageOffset(tags)));
+                        offsets.Add(FindImageOffset(tags));
                         offset = reader.ReadUInt32();
                         imageCount++;
                     } while (offset != 0);

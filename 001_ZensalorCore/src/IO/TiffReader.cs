@@ -94,8 +94,8 @@ namespace Zensalor.Core.IO
             // Any exception ends the read silently, leaving the rest of buffer as it was.
             try
             {
-                int width = (int)Metadata.Image.Width;
-                int offset = (int)(width * y + x);
+                int width = Metadata.Image.Width;
+                int offset = width * y + x;
 
                 // ReadWrite sharing lets this read while another handle has the file open for
                 // writing.

@@ -18,9 +18,9 @@ namespace Zensalor.Core.IO
         {
             using (var reader = new BinaryReader(stream))
             {
-                int id = reader.ReadInt32();
-                // 7425 is the type identifier that Write puts first.
-                if (id != 7425)
+                int typeId = reader.ReadInt32();
+                // The type identifier that Write puts first.
+                if (typeId != (int)DataTypes.WAVEFORM)
                     throw new FileFormatException("Data type is invalid. Expected : waveform.");
 
                 int version = reader.ReadInt32();
@@ -35,7 +35,7 @@ namespace Zensalor.Core.IO
                 if (signalLength < 0 || signalLength > (stream.Length - _fileHeaderSize) / sizeof(double))
                     throw new FileFormatException("Signal length is invalid.");
 
-                Guid _id = new Guid(reader.ReadBytes(16));
+                Guid id = new Guid(reader.ReadBytes(16));
                 long createTime = reader.ReadInt64();
                 long modifyTime = reader.ReadInt64();
 
@@ -65,7 +65,7 @@ namespace Zensalor.Core.IO
                     samplingTime, 
                     new Range<double>(minimumRange, maximumRange))
                 {
-                    Id = _id,
+                    Id = id,
                     DateCreated = DateTimeUtility.GetLocalTime(createTime),
                     DateModified = DateTimeUtility.GetLocalTime(modifyTime),                 
                     Color = Drawing.Color.FromArgb(color),
@@ -80,13 +80,13 @@ namespace Zensalor.Core.IO
         {
             using (var writer = new BinaryWriter(stream))
             {
-                writer.Write((int)7425);  //Type Identifier        
-                writer.Write((int)_version);
-                writer.Write((double)data.StartTime);                 //this is the time offset of the signal
-                writer.Write((double)data.SamplingTime);                  //Used to calcuate the signal's frequency.                
-                writer.Write((double)data.SaturationRange.Min);                      //these 2 values are for scaling the data 
-                writer.Write((double)data.SaturationRange.Max);
-                writer.Write((int)data.Points.Length);
+                writer.Write((int)DataTypes.WAVEFORM);  //Type Identifier        
+                writer.Write(_version);
+                writer.Write(data.StartTime);                 //this is the time offset of the signal
+                writer.Write(data.SamplingTime);                  //Used to calcuate the signal's frequency.                
+                writer.Write(data.SaturationRange.Min);                      //these 2 values are for scaling the data 
+                writer.Write(data.SaturationRange.Max);
+                writer.Write(data.Points.Length);
 
                 writer.Write(data.Id.ToByteArray());
                 writer.Write(DateTimeUtility.GetUnixTimestamp(data.DateCreated));
