@@ -70,7 +70,7 @@ public class Frame : IImage
 
     /// <summary>
     /// Returns the raw pixels.
-    /// The full pixel array may not be frdefined, to see which parts are
+    /// The full pixel array may not be defined, to see which parts are
     /// populated call <see cref="Regions"/>
     /// </summary>
     public ushort[] Pixels => _pixels;
@@ -177,9 +177,8 @@ public class Frame : IImage
 
     public Frame DeepCopy()
     {
-        var buf = _pixels;
-        var dest = new ushort[buf.Length];
-        Buffer.BlockCopy(buf, 0, dest, 0, buf.Length * 2);
+        var dest = new ushort[_pixels.Length];
+        Buffer.BlockCopy(_pixels, 0, dest, 0, _pixels.Length * 2);
         // The regions list is shared with the copy rather than duplicated.
         return new Frame(dest, BitDepth, Width, Height, Regions);
     }
@@ -414,10 +413,10 @@ public class Frame : IImage
                 sum += _pixels[yy * width + xx];
 
         // Number of cells covered by above nested loop.
-        int no = (endY - startY + 1) * (endX - startX + 1);
+        int count = (endY - startY + 1) * (endX - startX + 1);
         // Because the window is clipped at the edges, pixels near a border are averaged over fewer
         // cells.
-        return sum / no;
+        return sum / count;
     }
 
     /// <summary>
@@ -428,13 +427,12 @@ public class Frame : IImage
     public string ToCsv(string? format = null)
     {
         StringBuilder sb = new();
-        var piX = Pixels;
         for (var y = 0; y < Height; y++)
         {
             for (var x = 0; x < Width; x++)
             {
                 // Every value is followed by a comma, including the last one in each row.
-                sb.Append(piX[x + y * Width].ToString(format));
+                sb.Append(_pixels[x + y * Width].ToString(format));
                 sb.Append(',');
             }
 

@@ -63,10 +63,10 @@ public readonly record struct ImageScale
     {
         // Adds up the segment lengths, so a path with fewer than two vertices measures 0.
         double output = 0;
-        var prev = path.Vertices;
-        for( var i = 0; i < prev.Count - 1; i++ )
+        var vertices = path.Vertices;
+        for( var i = 0; i < vertices.Count - 1; i++ )
         {
-            output += GetMillimeters( prev[i].X, prev[i].Y, prev[i + 1].X, prev[i + 1].Y );
+            output += GetMillimeters( vertices[i].X, vertices[i].Y, vertices[i + 1].X, vertices[i + 1].Y );
         }
         return output;
     }

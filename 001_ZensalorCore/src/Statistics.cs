@@ -11,10 +11,10 @@ namespace Zensalor.Core
     {
         public static double Median(IEnumerable<double> data)
         {
-            double[] sortedPNumbers = data.OrderBy(i => i).ToArray();
+            double[] sorted = data.OrderBy(i => i).ToArray();
 
             // Returns the upper middle element for even counts; for 1,2,3,4 this is 3, not 2.5.
-            return sortedPNumbers[sortedPNumbers.Length / 2];
+            return sorted[sorted.Length / 2];
         }
 
         public static double Mean(double[] data)
@@ -45,10 +45,10 @@ namespace Zensalor.Core
 
         public static double Median(IEnumerable<ushort> data)
         {
-            ushort[] sortedPNumbers = data.OrderBy(i => i).ToArray();
+            ushort[] sorted = data.OrderBy(i => i).ToArray();
 
             // Same upper-middle rule as the double overload; the result is widened to double.
-            return sortedPNumbers[sortedPNumbers.Length / 2];
+            return sorted[sorted.Length / 2];
         }
 
         public static double Mean(ushort[] data)
@@ -80,10 +80,7 @@ namespace Zensalor.Core
 
             foreach (var v in data)
             {
-                // Widen before subtracting so the difference with mean can go negative.
-                double val = v;
-
-                sum += Math.Pow(val - mean, 2);
+                sum += Math.Pow(v - mean, 2);
             }
 
             return Math.Sqrt(sum / data.Count);

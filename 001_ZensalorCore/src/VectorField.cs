@@ -68,17 +68,17 @@ public class VectorField : IArray2D<Vector2>
             builder.AppendLine( "Row,Col,v.x,v.y" );
         }
 
-        int row = 0;
         int col = 0;
+        int row = 0;
         for( int i = 0; i < _vectors.Length; i++ )
         {
             // The first field is the row number (y) and the second is the position within the row
             // (x). With Width 3, element 4 prints as "1,1".
-            builder.AppendLine( $"{col},{row},{_vectors[i].X},{_vectors[i].Y}" );
-            if( ++row >= Width )
+            builder.AppendLine( $"{row},{col},{_vectors[i].X},{_vectors[i].Y}" );
+            if( ++col >= Width )
             {
-                row = 0;
-                col++;
+                col = 0;
+                row++;
             }
         }
 

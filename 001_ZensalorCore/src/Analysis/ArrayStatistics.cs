@@ -35,7 +35,7 @@ namespace Zensalor.Core.Analysis
         {
             // Capacity is the raw length; fewer items are added when NaN or infinite values are
             // skipped, so Count can be smaller than data.Length.
-            List<double> toSend = new(data.Length);
+            List<double> values = new(data.Length);
             float min = float.MaxValue;
             float max = float.MinValue;
             double sum = 0;
@@ -45,7 +45,7 @@ namespace Zensalor.Core.Analysis
                 // make every statistic NaN or infinite.
                 if (!float.IsNaN(d) && !float.IsInfinity(d))
                 {
-                    toSend.Add(d);
+                    values.Add(d);
                     if (d < min)
                     {
                         min = d;
@@ -62,15 +62,15 @@ namespace Zensalor.Core.Analysis
                 }
             }
 
-            if (toSend.Count > 0)
+            if (values.Count > 0)
             {
                 // Uses the list's backing array directly instead of copying it to a new array.
-                Span<double> toCalc = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(toSend);
-                double mean = sum / toSend.Count;
+                Span<double> valueSpan = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(values);
+                double mean = sum / values.Count;
                 // Population deviation (divide by N), measured around the mean of only the finite
                 // values.
-                double stdDev = Statistics.StdDev(toCalc, mean);
-                return new ArrayStatistics(toSend.Count, min, max, mean, stdDev, description);
+                double stdDev = Statistics.StdDev(valueSpan, mean);
+                return new ArrayStatistics(values.Count, min, max, mean, stdDev, description);
             }
             else
             {
@@ -88,7 +88,7 @@ namespace Zensalor.Core.Analysis
         public static ArrayStatistics Calculate(ReadOnlySpan<double> data, string description = "")
         {
             // No finite value is dropped silently: Count reports only the values kept.
-            List<double> toSend = new();
+            List<double> values = new();
             double min = double.MaxValue;
             double max = double.MinValue;
             double sum = 0;
@@ -96,7 +96,7 @@ namespace Zensalor.Core.Analysis
             {
                 if (!double.IsNaN(d) && !double.IsInfinity(d))
                 {
-                    toSend.Add(d);
+                    values.Add(d);
                     if (d < min)
                     {
                         min = d;
@@ -111,12 +111,12 @@ namespace Zensalor.Core.Analysis
                 }
             }
 
-            if (toSend.Count > 0)
+            if (values.Count > 0)
             {
-                Span<double> toCalc = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(toSend);
-                double mean = sum / toSend.Count;
-                double stdDev = Statistics.StdDev(toCalc, mean);
-                return new ArrayStatistics(toSend.Count, min, max, mean, stdDev, description);
+                Span<double> valueSpan = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(values);
+                double mean = sum / values.Count;
+                double stdDev = Statistics.StdDev(valueSpan, mean);
+                return new ArrayStatistics(values.Count, min, max, mean, stdDev, description);
             }
             else
             {
@@ -135,7 +135,7 @@ namespace Zensalor.Core.Analysis
             // data.Length.
             if (data.Length > 0)
             {
-                double[] toSend = new double[data.Length];
+                double[] values = new double[data.Length];
                 // Starts at the type's extreme values so the first sample always replaces both.
                 ushort min = 65535;
                 ushort max = 0;
@@ -154,11 +154,11 @@ namespace Zensalor.Core.Analysis
                     }
 
                     sum += d;
-                    toSend[i] = d;
+                    values[i] = d;
                 }
 
                 double mean = sum / data.Length;
-                double stdDev = Statistics.StdDev(toSend.AsSpan(), mean);
+                double stdDev = Statistics.StdDev(values.AsSpan(), mean);
                 return new ArrayStatistics(data.Length, min, max, mean, stdDev, description);
             }
             else

@@ -266,8 +266,7 @@ namespace Zensalor.Core.Analysis
         {
             get
             {
-                var bins = Bins;
-                return bins[bins.Count - 1].Max;
+                return Bins[Bins.Count - 1].Max;
             }
         }
 

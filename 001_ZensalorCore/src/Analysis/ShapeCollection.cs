@@ -125,10 +125,10 @@ public class ShapeCollection : ObservableCollection<Shape>
             byte[] nameData = reader.ReadBytes(nameSize);
             string name = Encoding.UTF8.GetString(nameData);
             var color = (Color)reader.ReadUInt32();
-            var shape_type = (ROITypes)reader.ReadInt32();
+            var shapeType = (ROITypes)reader.ReadInt32();
             // A type value outside the enum leaves shapes[i] null, and the Name assignment below
             // then throws NullReferenceException.
-            switch (shape_type)
+            switch (shapeType)
             {
                 case ROITypes.Point2D:
                     shapes[i] = ReadPoint(reader);

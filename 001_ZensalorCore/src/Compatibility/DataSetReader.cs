@@ -48,40 +48,39 @@ namespace Zensalor.Core.Compatibility
 				try
 				{
 					var extension = Path.GetExtension(path).ToLowerInvariant();
-					IData iData = null;
+					IData item = null;
 					if (extension == ".raw" || extension == ".tif" || extension == ".gsd")
 					{
 						ImageSequenceReader imageReader = ImageSequenceReader.Create(path);
 
 						if (OpenImagesAsVirtual)
 						{
-							iData = new VirtualImageSequence(imageReader);
+							item = new VirtualImageSequence(imageReader);
 						}
 						else
 						{
-							var iEntry = imageReader.Open(progress, cancelToken);
+							item = imageReader.Open(progress, cancelToken);
 							// Cancellation stops the import, but the datasets already read are
 							// still returned.
 							if (cancelToken.IsCancellationRequested)
 							{
 								break;
 							}
-							iData = iEntry;
 						}
 
-						if (iData is IMutableData mutEntry)
+						if (item is IMutableData mutableData)
 						{
-							mutEntry.DateModified = imageReader.Metadata.DateModified;
-							mutEntry.DateSaved = DateTime.Now;
+							mutableData.DateModified = imageReader.Metadata.DateModified;
+							mutableData.DateSaved = DateTime.Now;
 						}
 
 						// Names that embed the dataset name keep only the part after the last
 						// underscore.
-						if (iData.Name.Contains(legacyDataSet.Name))
+						if (item.Name.Contains(legacyDataSet.Name))
 						{
-							iData.Name = iData.Name.Split('_').Last();
+							item.Name = item.Name.Split('_').Last();
 						}
-						dataSet.Add(iData);
+						dataSet.Add(item);
 						dataSet.FileNames.Add(fileName);
 
 

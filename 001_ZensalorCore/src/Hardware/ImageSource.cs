@@ -304,15 +304,15 @@ namespace Zensalor.Core.Hardware
 
 				// Each rectangle intersects itself, so a count above one means it overlaps another
 				// region.
-				int k = 0;
+				int intersections = 0;
 				foreach (var rectangle in rectangles)
 				{
 					if (rect.IntersectsWith(rectangle))
 					{
-						k++;
+						intersections++;
 					}
 				}
-				if (k > 1)
+				if (intersections > 1)
 				{
 					throw new ArgumentException("Two or more regions are intersecting.");
 				}

@@ -85,13 +85,13 @@ public class PropertyChangeListener : ChangeListener
 
         // Only properties whose declared type is INotifyPropertyChanged get a child listener;
         // others are only tracked by name.
-        var fields = properties.Where(prop => _inotifyType.IsAssignableFrom(prop.PropertyType));
-        foreach (var field in fields)
+        var childProperties = properties.Where(prop => _inotifyType.IsAssignableFrom(prop.PropertyType));
+        foreach (var childProperty in childProperties)
         {
             // A null placeholder marks the key as watched; ResetChildListener acts only on keys
             // that are present.
-            _listeners.Add(field.Name, null);
-            ResetChildListener(field.Name);
+            _listeners.Add(childProperty.Name, null);
+            ResetChildListener(childProperty.Name);
         }
     }
 
