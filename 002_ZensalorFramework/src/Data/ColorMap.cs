@@ -138,7 +138,7 @@ namespace Zensalor.Framework.Data
 
         private BitmapPalette CreatePalette()
         {
-            List<Color> Colors = new List<Color>(256);
+            List<Color> colors = new List<Color>(256);
 
             // Each segment adds (next key − this key) entries, so keys running 0 to 255 produce
             // 255 entries here plus the final stop, 256 in all.
@@ -146,37 +146,37 @@ namespace Zensalor.Framework.Data
             {
                 Color color1 = _thresholds[i].Value;
                 Color color2 = _thresholds[i + 1].Value;
-                int Steps = _thresholds[i + 1].Key - _thresholds[i].Key;
-                if (Steps > 0)
+                int steps = _thresholds[i + 1].Key - _thresholds[i].Key;
+                if (steps > 0)
                 {
-                    for (int j = 0; j < Steps; j++)
+                    for (int j = 0; j < steps; j++)
                     {
-                        // j stays below Steps, so the factor never reaches 1 and the end colour of
+                        // j stays below steps, so the factor never reaches 1 and the end colour of
                         // each segment comes only from the next segment or the final stop.
                         // Example: 0→128 from white to red at j = 64 gives factor 0.5, so G = 255
                         // − 255·0.5 = 127.5, which truncates to 127.
-                        double factor = j / ((double)Steps);
-                        Color ToAdd = new Color()
+                        double factor = j / ((double)steps);
+                        Color toAdd = new Color()
                         {
                             A = (byte)(color1.A + ((color2.A - color1.A) * factor)),
                             R = (byte)(color1.R + ((color2.R - color1.R) * factor)),
                             G = (byte)(color1.G + ((color2.G - color1.G) * factor)),
                             B = (byte)(color1.B + ((color2.B - color1.B) * factor))
                         };
-                        Colors.Add(ToAdd);
+                        colors.Add(toAdd);
                     }
                 }
                 else
                 {
                     // Equal or falling keys still add one entry, so the palette can end up with
                     // more or fewer than 256 colours.
-                    Colors.Add(_thresholds[i].Value);
+                    colors.Add(_thresholds[i].Value);
                 }
 
             }
             // Throws if the threshold list is empty.
-            Colors.Add(_thresholds[_thresholds.Count - 1].Value);
-            return new BitmapPalette(Colors);
+            colors.Add(_thresholds[_thresholds.Count - 1].Value);
+            return new BitmapPalette(colors);
         }
 
     }

@@ -19,7 +19,7 @@ namespace Zensalor.Framework.Data
 	{
 		private bool _unsavedChangesExist;
 		private string _name;
-		private string _savePath;
+		private string _saveFolder;
 		private string _comment;
 		private bool _acquisitionDone;
 		private ImageFormats _imageFormat;
@@ -190,10 +190,10 @@ namespace Zensalor.Framework.Data
 		[XmlIgnore]
 		public string SaveFolder
 		{
-			get => _savePath;
+			get => _saveFolder;
 			set
 			{
-				_savePath = value;
+				_saveFolder = value;
 				OnPropertyChanged();
 			}
 		}

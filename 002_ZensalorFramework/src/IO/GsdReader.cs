@@ -179,7 +179,7 @@ namespace Zensalor.Framework.IO
 					metadata.Image.Width = _formInfo.nImgXsize;
 					metadata.Image.Height = _formInfo.nImgYsize;
 					metadata.Image.BitDepth = 14;
-					metadata.Image.Regions.Add(new ImageROI(0, 0, (int) _formInfo.nImgXsize, (int) _formInfo.nImgYsize));
+					metadata.Image.Regions.Add(new ImageROI(0, 0, _formInfo.nImgXsize, _formInfo.nImgYsize));
 					metadata.Acquisition.FrameRate = 1000.0 / _formInfo.dSampleTime;
 					metadata.Acquisition.ExposureTime = _formInfo.dSampleTime / 1000.0;
 					metadata.Acquisition.NumberOfFrames = _formInfo.nFrameSize;

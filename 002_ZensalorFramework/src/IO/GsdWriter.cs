@@ -26,11 +26,11 @@ namespace Zensalor.Framework.IO
 			{
 				if (wave.Name.Contains("MiCAM"))
 				{
-					var initWave = wave.Values;
-					var wave2 = new ushort[initWave.Count];
-					for (int i = 0; i < initWave.Count; i++)
-					{ wave2[i] = (ushort)((-initWave[i] + 1) * 16383 / 2); }
-					_signals.Add(new Signal(wave2, wave.SamplingTime, wave.StartTime, SignalFormats.Int32));
+					var values = wave.Values;
+					var analogArray = new ushort[values.Count];
+					for (int i = 0; i < values.Count; i++)
+					{ analogArray[i] = (ushort)((-values[i] + 1) * 16383 / 2); }
+					_signals.Add(new Signal(analogArray, wave.SamplingTime, wave.StartTime, SignalFormats.Int32));
 				}
 			}
 		}
@@ -201,8 +201,7 @@ namespace Zensalor.Framework.IO
 				dOrgSampleTime = (float)(imgSeq.SamplingTime * 1000),
 				chDate = imgSeq.DateCreated.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 			};
-			var bytes = NativeMethods.GetStructBytes(gsdFormInfo);
-			return bytes;
+			return NativeMethods.GetStructBytes(gsdFormInfo);
 		}
 
 		private static byte[] CreateAuxInfo(ushort numberOfFrames, IList<Signal> signals)
@@ -218,8 +217,7 @@ namespace Zensalor.Framework.IO
 				gsdAuxInfo.nTimeNext = 0;
 				gsdAuxInfo.nAmp = 1;
 			}
-			var bytes = NativeMethods.GetStructBytes(gsdAuxInfo);
-			return bytes;
+			return NativeMethods.GetStructBytes(gsdAuxInfo);
 		}
 
 		private static byte[] CreateControlInfo(ImageSequence imgSeq, int numberOfFrames)
@@ -229,7 +227,7 @@ namespace Zensalor.Framework.IO
 			var lastFrame = numberOfFrames - 1;
 			bytes[340] = 1; // Peak Offset Correction
 			bytes[352] = (byte)lastFrame; // FrameSize0;
-			bytes[353] = (byte)((int)lastFrame >> 8);
+			bytes[353] = (byte)(lastFrame >> 8);
 			bytes[364] = 1; // BG Average #
 			bytes[372] = 1; //  Diff after average
 			bytes[376] |= 1; // Diff before Signal Average
@@ -251,14 +249,14 @@ namespace Zensalor.Framework.IO
 		{
 			if (signals.Count > 0)
 			{
-				int num = numberOfFrames * 20;
-				var bytes = new byte[signals.Count * num * 2];
+				int numberOfSamples = numberOfFrames * 20;
+				var bytes = new byte[signals.Count * numberOfSamples * 2];
 				for (int i = 0; i < signals.Count; i++)
 				{
 					var sourceIndex = (startFrame * 20) * 2;
-					var destinationIndex = i * num * 2;
+					var destinationIndex = i * numberOfSamples * 2;
 					// A waveform shorter than the frames leaves the rest of its channel zero.
-					var bytesToCopy = Math.Clamp(signals[i].Points.Length * 2 - sourceIndex, 0, num * 2);
+					var bytesToCopy = Math.Clamp(signals[i].Points.Length * 2 - sourceIndex, 0, numberOfSamples * 2);
 					Buffer.BlockCopy(signals[i].Points, sourceIndex, bytes, destinationIndex, bytesToCopy);
 				}
 

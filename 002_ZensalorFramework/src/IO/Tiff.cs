@@ -161,15 +161,15 @@ namespace Zensalor.Framework.IO
                     xmlOffset = (int)(firstOffset - 16);
                     xmlOffsetFromBeginning = 16;
                     fs.Seek(firstOffset, SeekOrigin.Begin);
-                    var buf2 = new byte[8];
-                    fs.Read(buf2, 0, 8);
-                    var numTags = BitConverter.ToUInt64(buf2, 0);
+                    var tagCountBuffer = new byte[8];
+                    fs.Read(tagCountBuffer, 0, 8);
+                    var numTags = BitConverter.ToUInt64(tagCountBuffer, 0);
                     var tags = ReadTags<BigTiffTag>(fs, (int)numTags, 20);
                     metadata = ParseTags(tags);
                     metadata.Name = Path.GetFileNameWithoutExtension(path);
                     metadata.DateCreated = File.GetCreationTime(path);
 
-                    var buf3 = new byte[8];
+                    var nextOffsetBuffer = new byte[8];
                     long offset = firstOffset;
                     int numFrames = 0;
                     var visitedOffsets = new HashSet<long>();
@@ -182,8 +182,8 @@ namespace Zensalor.Framework.IO
                         fs.Seek(offset + 8, SeekOrigin.Begin);
                         tags = ReadTags<BigTiffTag>(fs, (int)numTags, 20);
                         imgOffsets.Add((long)FindImageOffset(tags));
-                        fs.Read(buf3, 0, 8);
-                        offset = BitConverter.ToInt64(buf3, 0);
+                        fs.Read(nextOffsetBuffer, 0, 8);
+                        offset = BitConverter.ToInt64(nextOffsetBuffer, 0);
                         numFrames++;
                     }
                     while (offset != 0);
@@ -198,16 +198,16 @@ namespace Zensalor.Framework.IO
                     xmlOffsetFromBeginning = 8;
                     fs.Seek(firstOffset, SeekOrigin.Begin);
 
-                    var buf2 = new byte[2];
-                    fs.Read(buf2, 0, 2);
+                    var tagCountBuffer = new byte[2];
+                    fs.Read(tagCountBuffer, 0, 2);
 
-                    var numTags = BitConverter.ToUInt16(buf2, 0);
+                    var numTags = BitConverter.ToUInt16(tagCountBuffer, 0);
 
                     var tags = ReadTags<TiffTag>(fs, numTags, 12);
                     metadata = ParseTags(tags);
                     metadata.Name = Path.GetFileNameWithoutExtension(path);
                     metadata.DateCreated = File.GetCreationTime(path);
-                    var buf3 = new byte[4];
+                    var nextOffsetBuffer = new byte[4];
                     uint offset = firstOffset;
                     int numFrames = 0;
                     var visitedOffsets = new HashSet<uint>();
@@ -219,9 +219,9 @@ namespace Zensalor.Framework.IO
                         }
                         fs.Seek(offset + 2, SeekOrigin.Begin);
                         tags = ReadTags<TiffTag>(fs, numTags, 12);
-                        imgOffsets.Add((long)FindImageOffset(tags));
-                        fs.Read(buf3, 0, 4);
-                        offset = BitConverter.ToUInt32(buf3, 0);
+                        imgOffsets.Add(FindImageOffset(tags));
+                        fs.Read(nextOffsetBuffer, 0, 4);
+                        offset = BitConverter.ToUInt32(nextOffsetBuffer, 0);
                         numFrames++;
                     }
                     while (offset != 0);
@@ -398,8 +398,7 @@ namespace Zensalor.Framework.IO
             {
                 var buffer = new byte[tagSize];
                 ms.Read(buffer, 0, tagSize);
-                var t = NativeMethods.StructFromBytes<T>(buffer);
-                tags[i] = t;
+                tags[i] = NativeMethods.StructFromBytes<T>(buffer);
             }
 
             return tags;
